@@ -211,6 +211,10 @@ namespace Competition.Common
                                 int[] dimints = dims.Select(x => int.Parse(x)).OrderByDescending(x => x).ToArray();
                                 bl.X = dimints[0];
                                 bl.Y = dimints[1];
+                                // The inverse of Export: the order of the sides tells how the brick
+                                // lies, and a rotated footprint's position is turned into the grid.
+                                pt.Vertical = IsRotated ? int.Parse(dims[0]) > int.Parse(dims[1]) : int.Parse(dims[0]) < int.Parse(dims[1]);
+                                if (IsRotated) pt = new Point() { X = pt.Y, Y = pt.X, Vertical = pt.Vertical };
                                 // The block is added only once its size token is read. A line with
                                 // fewer than five tokens adds nothing.
                                 l.Blocks.Add(pt, bl);
@@ -234,12 +238,13 @@ namespace Competition.Common
                     foreach (var kvp in this.Layers[i].Blocks)
                     {
                         // This maps grid orientation back to the file's axes. With an unrotated
-                        // footprint and a non-Vertical placement, isRot is false, so the shorter
-                        // side is written first. Each inversion flips that choice.
+                        // footprint and a non-Vertical placement, isRot is true, so the longer
+                        // side is written first. Each inversion flips that choice. On a rotated
+                        // footprint the position is turned back too, x and y swapped.
                         bool isRot = !this.IsRotated;
                         if (kvp.Key.Vertical) isRot = !isRot;
 
-                        writer.WriteLine("{0} {1} {2} {3} {4}x{5}", i + 1, kvp.Key.X, kvp.Key.Y, kvp.Value.Color, isRot ? kvp.Value.X : kvp.Value.Y, isRot ? kvp.Value.Y : kvp.Value.X);
+                        writer.WriteLine("{0} {1} {2} {3} {4}x{5}", i + 1, this.IsRotated ? kvp.Key.Y : kvp.Key.X, this.IsRotated ? kvp.Key.X : kvp.Key.Y, kvp.Value.Color, isRot ? kvp.Value.X : kvp.Value.Y, isRot ? kvp.Value.Y : kvp.Value.X);
                     }
                 }
             }
@@ -311,7 +316,7 @@ namespace Competition.Common
 
                         // i was already advanced for the next layer, so i - 1 is the 1-based
                         // number of the layer just written.
-                        writer.WriteLine("{0} {1} {2} {3} {4}x{5}", i - 1, kvp.Key.X, kvp.Key.Y, kvp.Value.Color, isRot ? kvp.Value.X : kvp.Value.Y, isRot ? kvp.Value.Y : kvp.Value.X);
+                        writer.WriteLine("{0} {1} {2} {3} {4}x{5}", i - 1, this.IsRotated ? kvp.Key.Y : kvp.Key.X, this.IsRotated ? kvp.Key.X : kvp.Key.Y, kvp.Value.Color, isRot ? kvp.Value.X : kvp.Value.Y, isRot ? kvp.Value.Y : kvp.Value.X);
                     }
 
                     if (BuildingBlocks.Sum(x => x.X * x.Y) < X * Y) return;
