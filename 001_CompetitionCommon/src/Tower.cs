@@ -391,9 +391,9 @@ namespace Competition.Common
                 foreach (BuildingBlock item in availableWithArea.Select(x => x.First().v).ToList())
                 {
                     // A block is tried lying along the long axis at the first free cell. Only if
-                    // that sticks out of the footprint is the turned placement at the same cell
-                    // tried.
-                    if (!IsOverflowing(item, next))
+                    // that sticks out of the footprint or covers a taken cell is the turned
+                    // placement at the same cell tried.
+                    if (!IsOverflowing(item, next) && !IsOverlapping(l, item, next))
                     {
                         l.Blocks.Add(next, item);
 
@@ -410,7 +410,7 @@ namespace Competition.Common
                             l.Blocks.Remove(next);
                         }
                     }
-                    else if (!IsOverflowing(item, second))
+                    else if (!IsOverflowing(item, second) && !IsOverlapping(l, item, second))
                     {
                         l.Blocks.Add(second, item);
 
@@ -459,14 +459,16 @@ namespace Competition.Common
 
                 foreach (BuildingBlock item in availableWithArea.Select(x => x.First().v).ToList())
                 {
-                    // On the outer edge, a candidate is skipped when an already placed neighbour
-                    // along the edge has the same colour. Inner cells carry no colour restriction.
-                    if (IsBorder(next) && FindSiblings(l, next).Select(x => AtPoint(l, x)).Where(x => x != null).Any(x => x.Color == item.Color))
+                    // A candidate is skipped when a cell it would cover, lying as it would be
+                    // placed below, is on the outer edge and an already placed neighbour along the
+                    // edge has the same colour. Inner cells carry no colour restriction.
+                    Point at = IsOverflowing(item, next) || IsOverlapping(l, item, next) ? second : next;
+                    if (UsedPoints(item, at).Where(x => IsBorder(x)).SelectMany(x => FindSiblings(l, x)).Select(x => AtPoint(l, x)).Where(x => x != null).Any(x => x.Color == item.Color))
                     {
                         continue;
                     }
 
-                    if (!IsOverflowing(item, next))
+                    if (!IsOverflowing(item, next) && !IsOverlapping(l, item, next))
                     {
                         l.Blocks.Add(next, item);
 
@@ -480,7 +482,7 @@ namespace Competition.Common
                             l.Blocks.Remove(next);
                         }
                     }
-                    else if (!IsOverflowing(item, second))
+                    else if (!IsOverflowing(item, second) && !IsOverlapping(l, item, second))
                     {
                         l.Blocks.Add(second, item);
 
@@ -644,6 +646,12 @@ namespace Competition.Common
             // a 10 by 6 footprint, a 4x2 block at (8,0) that is not Vertical overflows, since 8 +
             // 4 > 10. Only bounds are checked here, not overlap.
             return (ps.X + (ps.Vertical ? bl.Y : bl.X)) > max || ps.Y + (ps.Vertical ? bl.X : bl.Y) > min;
+        }
+
+        public bool IsOverlapping(Layer l, BuildingBlock bl, Point ps)
+        {
+            // True when the block placed at ps would cover a cell that a placed block already covers.
+            return UsedPoints(bl, ps).Any(x => AtPoint(l, x) != null);
         }
     }
 }

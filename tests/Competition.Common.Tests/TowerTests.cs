@@ -26,6 +26,10 @@ namespace Competition.Common.Tests
             "4 2 P\n1 0 0 Red 2x1\n1 0 1 Red 2x1\n1 2 0 Red 2x1\n1 2 1 Red 2x1\n" +
             "2 0 0 Blue 2x1\n2 0 1 Blue 2x1\n2 2 0 Blue 2x1\n2 2 1 Blue 2x1\n")]
         [InlineData("2 4 P\nRed 2x1 4\n", "2 4 P\n1 0 0 Red 1x2\n1 1 0 Red 1x2\n1 0 2 Red 1x2\n1 1 2 Red 1x2\n")]
+        [InlineData("3 2 P\nRed 2x1 3\nBlue 3x1 3\n",
+            "3 2 P\n1 0 0 Blue 3x1\n1 0 1 Blue 3x1\n2 0 0 Red 2x1\n2 0 1 Red 2x1\n2 2 0 Red 1x2\n")]
+        [InlineData("4 3 PB\nGreen 1x2 7\nRed 2x1 5\n",
+            "4 3 PB\n1 0 0 Green 2x1\n1 0 1 Red 2x1\n1 0 2 Green 2x1\n1 2 0 Red 2x1\n1 2 1 Green 2x1\n1 2 2 Red 2x1\n")]
         public void SolvesAnOrderAsPartOneDoes(string order, string expected)
         {
             MemoryStream output = new MemoryStream();
