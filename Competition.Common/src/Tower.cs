@@ -238,13 +238,13 @@ namespace Competition.Common
                     foreach (var kvp in this.Layers[i].Blocks)
                     {
                         // This maps grid orientation back to the file's axes. With an unrotated
-                        // footprint and a non-Vertical placement, isRot is true, so the longer
-                        // side is written first. Each inversion flips that choice. On a rotated
-                        // footprint the position is turned back too, x and y swapped.
-                        bool isRot = !this.IsRotated;
-                        if (kvp.Key.Vertical) isRot = !isRot;
+                        // footprint and a non-Vertical placement, longerFirst is true, so the
+                        // longer side is written first. Each inversion flips that choice. On a
+                        // rotated footprint the position is turned back too, x and y swapped.
+                        bool longerFirst = !this.IsRotated;
+                        if (kvp.Key.Vertical) longerFirst = !longerFirst;
 
-                        writer.WriteLine("{0} {1} {2} {3} {4}x{5}", i + 1, this.IsRotated ? kvp.Key.Y : kvp.Key.X, this.IsRotated ? kvp.Key.X : kvp.Key.Y, kvp.Value.Color, isRot ? kvp.Value.X : kvp.Value.Y, isRot ? kvp.Value.Y : kvp.Value.X);
+                        writer.WriteLine("{0} {1} {2} {3} {4}x{5}", i + 1, this.IsRotated ? kvp.Key.Y : kvp.Key.X, this.IsRotated ? kvp.Key.X : kvp.Key.Y, kvp.Value.Color, longerFirst ? kvp.Value.X : kvp.Value.Y, longerFirst ? kvp.Value.Y : kvp.Value.X);
                     }
                 }
             }
@@ -311,12 +311,12 @@ namespace Competition.Common
 
                     foreach (var kvp in l.Blocks)
                     {
-                        bool isRot = !this.IsRotated;
-                        if (kvp.Key.Vertical) isRot = !isRot;
+                        bool longerFirst = !this.IsRotated;
+                        if (kvp.Key.Vertical) longerFirst = !longerFirst;
 
                         // i was already advanced for the next layer, so i - 1 is the 1-based
                         // number of the layer just written.
-                        writer.WriteLine("{0} {1} {2} {3} {4}x{5}", i - 1, this.IsRotated ? kvp.Key.Y : kvp.Key.X, this.IsRotated ? kvp.Key.X : kvp.Key.Y, kvp.Value.Color, isRot ? kvp.Value.X : kvp.Value.Y, isRot ? kvp.Value.Y : kvp.Value.X);
+                        writer.WriteLine("{0} {1} {2} {3} {4}x{5}", i - 1, this.IsRotated ? kvp.Key.Y : kvp.Key.X, this.IsRotated ? kvp.Key.X : kvp.Key.Y, kvp.Value.Color, longerFirst ? kvp.Value.X : kvp.Value.Y, longerFirst ? kvp.Value.Y : kvp.Value.X);
                     }
 
                     if (BuildingBlocks.Sum(x => x.X * x.Y) < X * Y) return;
