@@ -331,9 +331,6 @@ namespace Competition.Common
         /// </summary>
         public Layer SolveLayer()
         {
-            int max = Math.Max(X, Y);
-            int min = Math.Min(X, Y);
-
             Layer l = new Layer();
 
             // Both searches share the same structure. The colour-dependent one adds the edge
